@@ -45,10 +45,11 @@ namespace ItemRoulettePatcher
                     return true;
                 }
 
+                // Without a registered artifact there is nothing to gate on: ItemRoulette stays on.
                 ArtifactDef artifact = RouletteArtifact.Def;
                 if (!artifact)
                 {
-                    return false;
+                    return true;
                 }
 
                 RuleBook book = null;

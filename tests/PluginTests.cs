@@ -73,9 +73,11 @@ public class PluginTests : GameTest
         R2API.ContentAddition.AddArtifactDef(new ArtifactDef { cachedName = "ItemRoulettePatcher_Roulette" });
         Load();
         Assert.Contains("[Error  :ItemRoulettePatcher] R2API refused the roulette artifact; ItemRoulette will not be gated.", Log.ToString());
-        // Every rule's choice is off (no artifact), which a refused def's index would match.
+        // ItemRoulette stays on with no rule book for 3 s and in a run without the artifact.
+        Frames(20);
         new Run { ruleBook = new RuleBook() }.Start();
-        Assert.False(RouletteOn);
+        Assert.True(RouletteOn);
+        Assert.Equal(0, Logged("mechanics OFF"));
     }
 
     [Fact]
