@@ -26,9 +26,9 @@ namespace ItemRoulettePatcher.Patches
 
         public static void Apply(Harmony harmony)
         {
-            MethodBase go = ItemRouletteBridge.FindMethod("ItemRoulette.Core.CasinoServerService", "ExecutePendingCasinoAward");
+            MethodBase executeAward = ItemRouletteBridge.FindMethod("ItemRoulette.Core.CasinoServerService", "ExecutePendingCasinoAward");
             Type awardType = ItemRouletteBridge.FindType("ItemRoulette.Core.PendingCasinoAward");
-            if (go == null || awardType == null)
+            if (executeAward == null || awardType == null)
             {
                 return;
             }
@@ -49,7 +49,7 @@ namespace ItemRoulettePatcher.Patches
                 return;
             }
 
-            harmony.Patch(go,
+            harmony.Patch(executeAward,
                 prefix: new HarmonyMethod(typeof(LifeBetPatch), nameof(EnterAward)),
                 finalizer: new HarmonyMethod(typeof(LifeBetPatch), nameof(ExitAward)));
             harmony.Patch(trueKill,
