@@ -128,8 +128,7 @@ namespace ItemRoulettePatcher
 
             // Checked first so that SetActive does not log an error or mark the gate unsupported
             // during unload.
-            IList modules = FindGatedModules();
-            if (modules != null)
+            if (FindGatedModules() != null)
             {
                 SetActive(true);
             }
